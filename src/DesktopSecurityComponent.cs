@@ -288,12 +288,24 @@ namespace Sage.ApplicationServices.UI.Desktop
             return allowed;
         }
 
-        
+        /// <summary>
+        /// Creates the object named by _progID once. Where COM knows no such ProgID (no COM on
+        /// Linux), an assembly-qualified .NET type name serves as the ProgID.
+        /// </summary>
+        private ISecurity GetCustomSecurityObject()
+        {
+            if (m_SecurityObj == null)
+            {
+                Type type = Type.GetTypeFromProgID(_progID) ?? Type.GetType(_progID, true);
+                m_SecurityObj = (ISecurity)Activator.CreateInstance(type);
+            }
+
+            return m_SecurityObj;
+        }
 
         /// <summary>
         /// uid and password arrive encoded with StringEncoder. Token authentication is tried first,
-        /// then plain authentication, but the plain result is discarded, so true comes only from
-        /// the token path. Without a system session nothing is tried and false is returned.
+        /// then plain authentication. Without a system session nothing is tried and false is returned.
         /// </summary>
         public bool Login(string uid, string password)
         {
@@ -308,7 +320,7 @@ namespace Sage.ApplicationServices.UI.Desktop
                 status = securityState.AuthenticateToken(StringEncoder.DecodeKey(uid), StringEncoder.DecodeKey(password));
                 if (!status )
                 {
-                    securityState.Authenticate(StringEncoder.DecodeKey(uid), StringEncoder.DecodeKey(password));
+                    status = securityState.Authenticate(StringEncoder.DecodeKey(uid), StringEncoder.DecodeKey(password));
                 }
             }
 
